@@ -14,6 +14,6 @@ namespace Elberen.Licensing.Schemas {
         public LicenseData License;
         
         [System.Xml.Serialization.XmlElementAttribute(Namespace="http://www.w3.org/2000/09/xmldsig#")]
-        public SignatureType Signature;
+        public SignatureData Signature;
     }
 }
