@@ -781,8 +781,8 @@ namespace DynIPUpdate.ConfigClient
 		private void EditAccount()
 		{
 			frmEditAccount frm = new frmEditAccount();
-			// The dialog edits the row in place, so changes become pending in the data set whether
-			// or not OK is pressed; only the list refresh depends on OK.
+			// The dialog edits the row in place when OK is pressed; the changes are then pending
+			// in the data set until saved.
 			frm.DyIPServiceAccount = (IPUpdateData.AccountRow)this._lvAccounts.SelectedItems[0].Tag;
 
 			if(frm.ShowDialog(this) == DialogResult.OK)
