@@ -254,6 +254,35 @@ namespace DynIPUpdate.Tests
 			Assert.Equal("good 203.0.113.7", list.Items[0].SubItems[3].Text);
 		}
 
+		/// <summary>
+		/// Checks the service state as the form's timer does, until the running icon shows as given
+		/// </summary>
+		private bool WaitForServiceState(bool running)
+		{
+			for(int i = 0; i < 50 && Field<PictureBox>(_form, "_pbSvcStateRunning").Visible != running; i++)
+			{
+				System.Threading.Thread.Sleep(200);
+				_form.GetType().GetMethod("CheckServiceState", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_form, new object[] { false });
+			}
+			return Field<PictureBox>(_form, "_pbSvcStateRunning").Visible == running;
+		}
+
+		[Fact]
+		public void ServiceButtonStartsAndStopsTheService()
+		{
+			Button button = Field<Button>(_form, "_btnManageService");
+			Assert.Equal("Start Service", button.Text);
+
+			Click(_form, "_btnManageService");
+			Assert.True(WaitForServiceState(true));
+			Assert.Equal("Stop Service", button.Text);
+			Assert.True(File.Exists(Path.Combine(StandIn.Folder, "DynIPUpdateSvc.lock")));
+
+			Click(_form, "_btnManageService");
+			Assert.True(WaitForServiceState(false));
+			Assert.Equal("Start Service", button.Text);
+		}
+
 		[Fact]
 		public void AboutShowsProductAndVersion()
 		{
