@@ -41,7 +41,7 @@ namespace DynIPUpdate.ConfigClient
 			try
 			{
 				int pid = int.Parse(File.ReadAllText(LockFile).Trim());
-				return Process.GetProcessById(pid).HasExited ? 0 : pid;
+				return System.Diagnostics.Process.GetProcessById(pid).HasExited ? 0 : pid;
 			}
 			catch(Exception)
 			{
@@ -62,7 +62,7 @@ namespace DynIPUpdate.ConfigClient
 			ProcessStartInfo start = new ProcessStartInfo("mono-service", "-l:\"" + LockFile + "\" -n:" + _serviceName + " -d:\"" + _folder + "\" \"" + Path.Combine(_folder, "DynIPUpdateService.exe") + "\"");
 			start.UseShellExecute = false;
 			start.EnvironmentVariables["MONO_IOMAP"] = "all";
-			Process.Start(start).WaitForExit();
+			System.Diagnostics.Process.Start(start).WaitForExit();
 		}
 
 		/// <summary>
@@ -73,7 +73,7 @@ namespace DynIPUpdate.ConfigClient
 			int pid = ServicePid();
 			if(pid != 0)
 			{
-				Process.Start("kill", "-TERM " + pid).WaitForExit();
+				System.Diagnostics.Process.Start("kill", "-TERM " + pid).WaitForExit();
 			}
 		}
 	}
