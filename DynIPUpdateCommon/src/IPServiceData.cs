@@ -87,7 +87,7 @@ namespace DynIPUpdate.Common
 			}
 		}
 
-		public class ReturnCodeDataTable : DataTable, IEnumerable
+		public class ReturnCodeDataTable : DataTable
 		{
 			public ReturnCodeDataTable() : base("ReturnCode")
 			{
@@ -113,11 +113,6 @@ namespace DynIPUpdate.Common
 				return row;
 			}
 
-			public IEnumerator GetEnumerator()
-			{
-				return this.Rows.GetEnumerator();
-			}
-
 			protected override Type GetRowType()
 			{
 				return typeof(ReturnCodeRow);
@@ -141,16 +136,6 @@ namespace DynIPUpdate.Common
 			public string Name
 			{
 				get { return (string)this["Name"]; }
-			}
-
-			public string DisplayName
-			{
-				get { return (string)this["DisplayName"]; }
-			}
-
-			public string HomePage
-			{
-				get { return (string)this["HomePage"]; }
 			}
 
 			public string UrlTemplate
@@ -179,11 +164,6 @@ namespace DynIPUpdate.Common
 		{
 			internal ReturnCodeRow(DataRowBuilder builder) : base(builder)
 			{
-			}
-
-			public string Service
-			{
-				get { return (string)this["Service"]; }
 			}
 
 			/// <summary>

@@ -142,11 +142,6 @@ namespace DynIPUpdate.Common
 			{
 				return this.IsNull("ForceUpdateDays");
 			}
-
-			public void SetForceUpdateDaysNull()
-			{
-				this["ForceUpdateDays"] = DBNull.Value;
-			}
 		}
 	}
 }
