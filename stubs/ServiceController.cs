@@ -59,6 +59,9 @@ namespace DynIPUpdate.ConfigClient
 
 		public void Start()
 		{
+			// mono-service does not start while its lock file exists, so one left by a service
+			// that was not stopped cleanly goes first.
+			File.Delete(LockFile);
 			ProcessStartInfo start = new ProcessStartInfo("mono-service", "-l:\"" + LockFile + "\" -n:" + _serviceName + " -d:\"" + _folder + "\" \"" + Path.Combine(_folder, "DynIPUpdateService.exe") + "\"");
 			start.UseShellExecute = false;
 			start.EnvironmentVariables["MONO_IOMAP"] = "all";
