@@ -518,13 +518,13 @@ namespace DynIPUpdate.Service
 				try
 				{
 					ipStatusData.ReadXml(filename);
-					// ReadXml leaves the rows Added, and deleting an Added row removes it at
-					// once; accepted first, the rows are only marked as deleted here, which keeps
-					// the enumeration valid. AcceptChanges then removes them.
+					// ReadXml leaves the rows Added; accepted, a deleted row is only marked
 					ipStatusData.AcceptChanges();
 
 					//Delete items older then 30 days
 					DateTime dt = DateTime.Now.AddDays(-30);
+					// Rows are only marked as deleted here, which keeps the enumeration valid.
+					// AcceptChanges then removes them.
 					foreach(DynIPUpdate.Common.IPStatusData.StatusRow row in ipStatusData.Status)
 					{
 						if(row.LastUpdate < dt)

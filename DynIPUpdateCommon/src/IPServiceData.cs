@@ -12,7 +12,6 @@ namespace DynIPUpdate.Common
 	{
 		private ServiceDataTable _tableService;
 		private ReturnCodeDataTable _tableReturnCode;
-		private DataRelation _relationServiceReturnCode;
 
 		public IPServiceData()
 		{
@@ -21,7 +20,7 @@ namespace DynIPUpdate.Common
 			_tableReturnCode = new ReturnCodeDataTable();
 			this.Tables.Add(_tableService);
 			this.Tables.Add(_tableReturnCode);
-			_relationServiceReturnCode = this.Relations.Add("Service_ReturnCode", _tableService.Columns["Name"], _tableReturnCode.Columns["Service"]);
+			this.Relations.Add("Service_ReturnCode", _tableService.Columns["Name"], _tableReturnCode.Columns["Service"]);
 		}
 
 		/// <summary>

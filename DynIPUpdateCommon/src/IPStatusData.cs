@@ -86,7 +86,6 @@ namespace DynIPUpdate.Common
 			public string Hostname
 			{
 				get { return (string)this["Hostname"]; }
-				set { this["Hostname"] = value; }
 			}
 
 			public string LastIP
@@ -105,18 +104,6 @@ namespace DynIPUpdate.Common
 			{
 				get { return (string)this["LastResponse"]; }
 				set { this["LastResponse"] = value; }
-			}
-
-			public string UrlTemplate
-			{
-				get { return (string)this["UrlTemplate"]; }
-				set { this["UrlTemplate"] = value; }
-			}
-
-			public string Username
-			{
-				get { return (string)this["Username"]; }
-				set { this["Username"] = value; }
 			}
 		}
 	}

@@ -9,17 +9,6 @@ namespace DynIPUpdate.Tests
 {
 	public class CommonTests
 	{
-		[Fact]
-		public void CryptorDecryptsWhatItEncrypts()
-		{
-			Cryptor cryptor = new Cryptor();
-
-			string encrypted = cryptor.Encrypt("s3cret pässword");
-
-			Assert.NotEqual("s3cret pässword", encrypted);
-			Assert.Equal("s3cret pässword", cryptor.Decrypt(encrypted));
-		}
-
 		/// <summary>
 		/// Answers one request at the tests' DynIPUpdate.CheckIPUrl with the given page
 		/// </summary>

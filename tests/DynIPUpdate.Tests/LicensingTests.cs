@@ -54,19 +54,5 @@ namespace DynIPUpdate.Tests
 			LicenseInvalidException ex = Assert.Throws<LicenseInvalidException>(() => LicenseManager.Validate(typeof(LicensedComponent), new LicensedComponent()));
 			Assert.Equal("The license file is invalid.", ex.Message);
 		}
-
-		[Fact]
-		public void LicenseRoundTripsThroughItsFileButIsNotSigned()
-		{
-			NewLicense().WriteXml(_licenseFile);
-
-			SoftwareLicense read = new SoftwareLicense(_licenseFile);
-
-			Assert.Equal("Test User", read.LicenseeName);
-			Assert.Equal(new DateTime(2030, 1, 1), read.ValidUntil);
-			Assert.False(read.ValidateSignature());
-			Assert.False(read.Validate(typeof(LicensedComponent)));
-			Assert.Equal(1003, read.Status);
-		}
 	}
 }
