@@ -8,6 +8,9 @@ It stands in for:
   - a dynamic-DNS provider's update API in the DynDNS protocol: GET /nic/update?hostname=H&myip=A
     with HTTP basic authentication against the --account user:password:hostname entries,
     answering badauth, nohost, "nochg A" or "good A", and keeping each hostname's address;
+  - DtDNS's update API: GET /api/autodns.cfm?id=H&pw=P&ip=A, the password in the query and no
+    HTTP authentication, checked against the same accounts, answering "Host H now points to A."
+    or an error line;
   - the licence server (License.LicenseServiceUrl, /license): refuses every request;
   - the purchase page (License.PurchaseUrl, /purchase): a plain page that takes no purchase.
 It prints each request it answers.
@@ -44,6 +47,8 @@ class StandIn(BaseHTTPRequestHandler):
                 self.answer(401, "badauth")
             else:
                 self.answer(200, self.update(query))
+        elif url.path == "/api/autodns.cfm":
+            self.answer(200, self.autodns(query))
         elif url.path == "/setip":
             StandIn.public_ip = query.get("ip")
             self.answer(200, f"public address set to {StandIn.public_ip}")
@@ -73,6 +78,18 @@ class StandIn(BaseHTTPRequestHandler):
             return f"nochg {address}"
         StandIn.addresses[hostname] = address
         return f"good {address}"
+
+    def autodns(self, query):
+        """One DtDNS update: the hostname (id) and its account's password (pw), then the address."""
+        hostname = query.get("id", "")
+        passwords = [password for password, hostnames in StandIn.accounts.values() if hostname in hostnames]
+        if not passwords:
+            return f"The hostname {hostname} was not found."
+        if query.get("pw") not in passwords:
+            return f"The password for {hostname} is incorrect."
+        address = query.get("ip") or self.client_address[0]
+        StandIn.addresses[hostname] = address
+        return f"Host {hostname} now points to {address}."
 
     def log_message(self, format, *args):
         pass

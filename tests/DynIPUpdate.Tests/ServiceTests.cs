@@ -45,7 +45,7 @@ namespace DynIPUpdate.Tests
 				Thread.Sleep(200);
 				lock(_requests)
 				{
-					return _requests.FindAll(r => r.Contains("/nic/update") && r.Contains("-> 200"));
+					return _requests.FindAll(r => (r.Contains("/nic/update") || r.Contains("/api/autodns.cfm")) && r.Contains("-> 200"));
 				}
 			}
 		}
@@ -145,6 +145,23 @@ namespace DynIPUpdate.Tests
 			IPStatusData.StatusRow row = ReadStatus().Status.FindByHostnameUrlTemplateUsername("a.example.org", Template, "user");
 			Assert.Equal("203.0.113.7", row.LastIP);
 			Assert.Equal("good 203.0.113.7", row.LastResponse);
+			Assert.Contains("The update was successful", EventLogText());
+		}
+
+		[Fact]
+		public void OnePassUpdatesADtDNSAccountWithThePasswordInTheUrl()
+		{
+			IPUpdateData data = new IPUpdateData();
+			IPUpdateData.AccountRow row = AddAccount(data, "a.example.org", "secret");
+			row.DnsService = "DtDNS";
+			row.UrlTemplate = "http://127.0.0.1:18245/api/autodns.cfm?id=[hostname]&pw=[password]&ip=[ip]";
+			row.UseNetworkCredentials = false;
+			data.WriteXml(_accountFile);
+
+			Pass(NewService());
+
+			Assert.Single(_standIn.Updates);
+			Assert.Contains("id=a.example.org&pw=secret&ip=203.0.113.7 -> 200 Host a.example.org now points to 203.0.113.7.", _standIn.Updates[0]);
 			Assert.Contains("The update was successful", EventLogText());
 		}
 
