@@ -235,6 +235,7 @@ namespace DynIPUpdate.Service
 								this._Log.WriteEntry("Performing update for " + acc.Hostname + ".\r\nOld IP: " + oldIP + "\r\nNew IP: " + strRemoteIP,EventLogEntryType.Warning);
 							}
 
+							WebResponse res = null;
 							try
 							{
 								//Decrypt password
@@ -245,9 +246,9 @@ namespace DynIPUpdate.Service
 								string url = acc.UrlTemplate;
 								url = url.Replace("[hostname]",acc.Hostname);
 								url = url.Replace("[username]",acc.Username);
-								// The decrypted password is inserted into the URL as is, without
-								// URL encoding.
-								url = url.Replace("[password]",password);
+								// The decrypted password is URL-encoded, as it may hold characters
+								// reserved in URLs.
+								url = url.Replace("[password]",Uri.EscapeDataString(password));
 								url = url.Replace("[ip]",strRemoteIP);
 
 								//Create http request
@@ -264,7 +265,7 @@ namespace DynIPUpdate.Service
 								req.Timeout  = 29990;
 
 								//Get response
-								WebResponse res = req.GetResponse();
+								res = req.GetResponse();
 								Stream strm = res.GetResponseStream();
 						
 								//Encoding for StreamReader
@@ -304,7 +305,7 @@ namespace DynIPUpdate.Service
 								//
 								//Log result
 								//
-								if(this._LogType=="full" || this._LogType=="normal")
+								if(this._LogType=="full" || this._LogType=="normal" || this._LogType=="error")
 								{
 									//Log based on return code in xml file, if empty then normal log will be performed
 									DynIPUpdate.Common.IPServiceData.ReturnCodeRow returnCode=null;
@@ -337,7 +338,7 @@ namespace DynIPUpdate.Service
 									{
 										strLog = "HTTP-Response for " + acc.Hostname + "\r\n-----------------------------------------------------\r\n" + res.Headers.ToString() + "\r\n" + strContent + "\r\n";
 									}
-									else if(this._LogType=="normal")
+									else if(this._LogType=="normal" || this._LogType=="error")
 									{
 										strLog = "HTTP-Response for " + acc.Hostname + "\r\n-----------------------------------------------------\r\n" + strContent + "\r\n";
 									}
@@ -362,8 +363,11 @@ namespace DynIPUpdate.Service
 										}
 									}
 
-									//Write to event log
-									this._Log.WriteEntry(strLog,logtype);
+									//Write to event log, with the error log type only errors
+									if(this._LogType!="error" || logtype == EventLogEntryType.Error)
+									{
+										this._Log.WriteEntry(strLog,logtype);
+									}
 								}
 
 								//Free resources
@@ -383,9 +387,17 @@ namespace DynIPUpdate.Service
 								{
 									this._Log.WriteEntry("Update of " + acc.Hostname + " has failed\r\n---------------------------------------\r\n" + ex.ToString(),EventLogEntryType.Error);
 								}
-								else if(this._LogType=="normal")
+								else if(this._LogType=="normal" || this._LogType=="error")
 								{
 									this._Log.WriteEntry("Update of " + acc.Hostname + " has failed\r\n---------------------------------------\r\n" + ex.Message,EventLogEntryType.Error);
+								}
+							}
+							finally
+							{
+								//Free the connection also when reading or logging the response failed
+								if(res != null)
+								{
+									res.Close();
 								}
 							}
 					
@@ -408,7 +420,7 @@ namespace DynIPUpdate.Service
 				{
 					this._Log.WriteEntry(ex.ToString(),EventLogEntryType.Error);
 				}
-				else if(this._LogType=="normal")
+				else if(this._LogType=="normal" || this._LogType=="error")
 				{
 					this._Log.WriteEntry(ex.Message,EventLogEntryType.Error);
 				}
@@ -448,7 +460,7 @@ namespace DynIPUpdate.Service
 					{
 						this._Log.WriteEntry(ex.ToString(),EventLogEntryType.Error);
 					}
-					else if(this._LogType=="normal")
+					else if(this._LogType=="normal" || this._LogType=="error")
 					{
 						this._Log.WriteEntry(ex.Message,EventLogEntryType.Error);
 					}
@@ -488,7 +500,7 @@ namespace DynIPUpdate.Service
 					{
 						this._Log.WriteEntry(ex.ToString(),EventLogEntryType.Error);
 					}
-					else if(this._LogType=="normal")
+					else if(this._LogType=="normal" || this._LogType=="error")
 					{
 						this._Log.WriteEntry(ex.Message,EventLogEntryType.Error);
 					}
@@ -544,7 +556,7 @@ namespace DynIPUpdate.Service
 					{
 						this._Log.WriteEntry(ex.ToString(),EventLogEntryType.Error);
 					}
-					else if(this._LogType=="normal")
+					else if(this._LogType=="normal" || this._LogType=="error")
 					{
 						this._Log.WriteEntry(ex.Message,EventLogEntryType.Error);
 					}
@@ -585,7 +597,7 @@ namespace DynIPUpdate.Service
 				{
 					this._Log.WriteEntry(ex.ToString(),EventLogEntryType.Error);
 				}
-				else if(this._LogType=="normal")
+				else if(this._LogType=="normal" || this._LogType=="error")
 				{
 					this._Log.WriteEntry(ex.Message,EventLogEntryType.Error);
 				}

@@ -68,7 +68,7 @@ namespace DynIPUpdate.Tests
 		private readonly string _accountFile = Path.Combine(StandIn.Folder, "DynIPUpdateData.xml");
 		private readonly string _statusFile = Path.Combine(StandIn.Folder, "DynIPUpdateStatus.xml");
 		private readonly string _eventLog = Path.Combine(StandIn.Folder, "eventlog");
-		private readonly StandIn _standIn = new StandIn("user:secret:a.example.org");
+		private readonly StandIn _standIn = new StandIn("user:secret:a.example.org", "dt:pa&ss+w:b.example.org");
 
 		public ServiceTests()
 		{
@@ -152,16 +152,20 @@ namespace DynIPUpdate.Tests
 		public void OnePassUpdatesADtDNSAccountWithThePasswordInTheUrl()
 		{
 			IPUpdateData data = new IPUpdateData();
-			IPUpdateData.AccountRow row = AddAccount(data, "a.example.org", "secret");
-			row.DnsService = "DtDNS";
-			row.UrlTemplate = "http://127.0.0.1:18245/api/autodns.cfm?id=[hostname]&pw=[password]&ip=[ip]";
-			row.UseNetworkCredentials = false;
+			foreach(IPUpdateData.AccountRow row in new[] { AddAccount(data, "a.example.org", "secret"), AddAccount(data, "b.example.org", "pa&ss+w") })
+			{
+				row.DnsService = "DtDNS";
+				row.UrlTemplate = "http://127.0.0.1:18245/api/autodns.cfm?id=[hostname]&pw=[password]&ip=[ip]";
+				row.UseNetworkCredentials = false;
+			}
 			data.WriteXml(_accountFile);
 
 			Pass(NewService());
 
-			Assert.Single(_standIn.Updates);
+			Assert.Equal(2, _standIn.Updates.Count);
 			Assert.Contains("id=a.example.org&pw=secret&ip=203.0.113.7 -> 200 Host a.example.org now points to 203.0.113.7.", _standIn.Updates[0]);
+			// A password with characters reserved in URLs arrives whole
+			Assert.Contains("-> 200 Host b.example.org now points to 203.0.113.7.", _standIn.Updates[1]);
 			Assert.Contains("The update was successful", EventLogText());
 		}
 
