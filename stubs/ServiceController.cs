@@ -4,6 +4,7 @@
 // the real service with mono-service, as the README starts it, with a lock file named after the
 // service beside the programs.
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.ServiceProcess;
@@ -13,7 +14,7 @@ namespace DynIPUpdate.ConfigClient
 	/// <summary>
 	/// Starts, stops and reports the service run by mono-service
 	/// </summary>
-	public class ServiceController
+	public class ServiceController : Component
 	{
 		private string _serviceName;
 		private string _folder = Path.GetDirectoryName(typeof(ServiceController).Assembly.Location);

@@ -789,6 +789,8 @@ namespace DynIPUpdate.ConfigClient
 			{
 				PopulateAccounts();
 			}
+
+			frm.Dispose();
 		}
 
 		private void DeleteAccount()
@@ -839,6 +841,8 @@ namespace DynIPUpdate.ConfigClient
 					ShowError(ex.Message);
 				}
 			}
+
+			frm.Dispose();
 		}
 
 		/// <summary>
@@ -868,13 +872,12 @@ namespace DynIPUpdate.ConfigClient
 						bRetval = false;
 						break;
 					case DialogResult.Yes:
-						// AcceptChanges runs before WriteXml, so if the write throws, the rows are
-						// already marked unchanged and a later close will not prompt to save
-						// again.
-						_ipUpdateData.AcceptChanges();
+						// AcceptChanges runs only after WriteXml succeeds, so if the write throws,
+						// the changes stay pending and a later close prompts to save again.
 						try
 						{
 							_ipUpdateData.WriteXml(_configFilePath);
+							_ipUpdateData.AcceptChanges();
 							bRetval = true;
 						}
 						catch(Exception ex)
@@ -895,12 +898,12 @@ namespace DynIPUpdate.ConfigClient
 		/// </summary>
 		private void SaveConfigIntern()
 		{
-			// AcceptChanges discards rows marked Deleted from the table, so the written file no
-			// longer contains deleted accounts.
-			_ipUpdateData.AcceptChanges();
+			// WriteXml leaves out rows marked Deleted; AcceptChanges then discards them from the
+			// table, only once the file is written, so a failed save leaves the changes pending.
 			try
 			{
 				_ipUpdateData.WriteXml(_configFilePath);
+				_ipUpdateData.AcceptChanges();
 			}
 			catch(Exception ex)
 			{
@@ -929,9 +932,10 @@ namespace DynIPUpdate.ConfigClient
 		private bool CheckServiceState(bool throwex)
 		{
 			bool bRet = false;
+			ServiceController service = null;
 			try
 			{
-				ServiceController service = new ServiceController(_dynIPUpdateServiceName, ".");
+				service = new ServiceController(_dynIPUpdateServiceName, ".");
 				_groupBox.Text = service.DisplayName;
 				// Any status other than Stopped, including StartPending and StopPending, is shown
 				// as running and offers Stop.
@@ -966,6 +970,14 @@ namespace DynIPUpdate.ConfigClient
 					ShowError(ex.Message);
 				}
 			}
+			finally
+			{
+				// Each check opens the service anew, so its handle is released every time.
+				if(service != null)
+				{
+					service.Dispose();
+				}
+			}
 
 			return bRet;
 		}
@@ -976,21 +988,38 @@ namespace DynIPUpdate.ConfigClient
 			// which prevents a second start or stop request while one is pending.
 			this._btnManageService.Enabled = false;
 
-			ServiceController service = new ServiceController(_dynIPUpdateServiceName, ".");
-			if(service.Status.Equals(ServiceControllerStatus.Stopped))
+			ServiceController service = null;
+			try
 			{
-				// The service is started only after SaveConfig succeeds or the user declines to
-				// save; on Cancel the service stays stopped and the button stays disabled until
-				// the next timer tick re-enables it.
-				if(SaveConfig())
+				service = new ServiceController(_dynIPUpdateServiceName, ".");
+				if(service.Status.Equals(ServiceControllerStatus.Stopped))
 				{
-					// Starting the service will read the xml configuration file!
-					service.Start();
+					// The service is started only after SaveConfig succeeds or the user declines to
+					// save; on Cancel the service stays stopped and the button stays disabled until
+					// the next timer tick re-enables it.
+					if(SaveConfig())
+					{
+						// Starting the service will read the xml configuration file!
+						service.Start();
+					}
+				}
+				else
+				{
+					service.Stop();
 				}
 			}
-			else
+			catch(Exception ex)
 			{
-				service.Stop();
+				// Start or Stop fails, for example, without the rights to control the service
+				// or while it is pending; the next timer tick re-enables the button.
+				ShowError(ex.Message);
+			}
+			finally
+			{
+				if(service != null)
+				{
+					service.Dispose();
+				}
 			}
 		}
 

@@ -200,6 +200,11 @@ namespace DynIPUpdate.Tests
 		public void SavedAccountsAreThereOnReopen()
 		{
 			AddAccount("a.example.org", "user");
+			// A folder in the file's place makes the write fail: the error shows, the changes stay pending
+			Directory.CreateDirectory(_accountFile);
+			WithDialogs(() => Click(_form, "_mnuFileSave"), Answer(DialogResult.OK));
+			Directory.Delete(_accountFile);
+			WithDialogs(() => _form.Close(), Answer(DialogResult.Cancel));
 			Click(_form, "_mnuFileSave");
 
 			using(MainForm reopened = new MainForm())
@@ -218,6 +223,11 @@ namespace DynIPUpdate.Tests
 			WithDialogs(() => _form.Close(), Answer(DialogResult.Cancel));
 			Assert.True(_form.Visible);
 			Assert.False(File.Exists(_accountFile));
+
+			Directory.CreateDirectory(_accountFile);
+			WithDialogs(() => _form.Close(), Answer(DialogResult.Yes), Answer(DialogResult.OK));
+			Directory.Delete(_accountFile);
+			Assert.True(_form.Visible);
 
 			WithDialogs(() => _form.Close(), Answer(DialogResult.Yes));
 			Assert.False(_form.Visible);
@@ -281,6 +291,18 @@ namespace DynIPUpdate.Tests
 			Click(_form, "_btnManageService");
 			Assert.True(WaitForServiceState(false));
 			Assert.Equal("Start Service", button.Text);
+
+			// Without mono-service on the path the start fails: the error shows and the tool stays
+			string path = Environment.GetEnvironmentVariable("PATH");
+			Environment.SetEnvironmentVariable("PATH", "/nonexistent");
+			try
+			{
+				WithDialogs(() => Click(_form, "_btnManageService"), Answer(DialogResult.OK));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("PATH", path);
+			}
 		}
 
 		[Fact]
